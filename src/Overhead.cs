@@ -242,7 +242,7 @@ namespace PririTec
                 text.rectTransform.localPosition = local;
         }
 
-        private TextMeshProUGUI MakeText(float size)
+        internal TextMeshProUGUI MakeText(float size)
         {
             var go = new GameObject("Number", typeof(RectTransform));
             go.transform.SetParent(transform, false);
