@@ -33,9 +33,10 @@ namespace PririTec
         private List<TextMeshProUGUI> _cornerLabels, _sheetLabels;
         private TextMeshProUGUI[] _cornerValues;
         /// <summary>
-        /// One column of the sheet per player, made when first needed: its header, then a value
-        /// per row of Stats.All.
+        /// One column of the sheet per player, made when first needed: its header (the player's
+        /// number) and a value per row of Stats.All.
         /// </summary>
+        private readonly List<TextMeshProUGUI> _headers = new List<TextMeshProUGUI>();
         private readonly List<TextMeshProUGUI[]> _columns = new List<TextMeshProUGUI[]>();
 
         /// <summary>
@@ -84,24 +85,23 @@ namespace PririTec
                     {
                         var column = Child(_sheet, "Column");
                         column.localPosition = new Vector3(ValueX + c * ColumnWidth, 0f, 0f);
-                        var header = Text(column, 0f, -RowHeight / 2f, Color.white);
+                        _headers.Add(Text(column, 0f, -RowHeight / 2f, Color.white));
                         _columns.Add(Values(column, Stats.All, 0f, -RowHeight));
-                        _columns[c][0] = header;
                     }
-                    _columns[c][0].text = (players[c].playerID + 1).ToString();
+                    _headers[c].text = (players[c].playerID + 1).ToString();
                     for (int i = 0; i < Stats.All.Count; i++)
-                        _columns[c][i + 1].text = Stats.All[i].Value(players[c]);
+                        _columns[c][i].text = Stats.All[i].Value(players[c]);
                 }
                 // Columns of players who have left stay hidden.
                 for (int c = 0; c < _columns.Count; c++)
-                    _columns[c][0].transform.parent.gameObject.SetActive(c < players.Count);
+                    _headers[c].transform.parent.gameObject.SetActive(c < players.Count);
             }
 
             if (_corner.gameObject.activeSelf)
             {
                 SetLabels(_cornerLabels, CornerRows);
                 for (int i = 0; i < CornerRows.Count; i++)
-                    _cornerValues[i + 1].text = CornerRows[i].Value(me);
+                    _cornerValues[i].text = CornerRows[i].Value(me);
                 PlaceCorner();
             }
         }
@@ -148,12 +148,12 @@ namespace PririTec
             return labels;
         }
 
-        //a value per row at x, top down from `top`, after a free slot 0 for a header.
+        //a value per row at x, top down from `top`.
         private TextMeshProUGUI[] Values(RectTransform panel, List<Stat> stats, float x, float top)
         {
-            var texts = new TextMeshProUGUI[stats.Count + 1];
+            var texts = new TextMeshProUGUI[stats.Count];
             for (int i = 0; i < stats.Count; i++)
-                texts[i + 1] = Text(panel, x, top - (i + 0.5f) * RowHeight, stats[i].Color);
+                texts[i] = Text(panel, x, top - (i + 0.5f) * RowHeight, stats[i].Color);
             return texts;
         }
 
