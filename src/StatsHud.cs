@@ -62,7 +62,7 @@ namespace PririTec
             _cornerLabels = Rows(_corner, CornerRows, 0f);
             _cornerValues = Values(_corner, CornerRows, ValueX, 0f);
 
-            // Centred on the screen, with the players' numbers above the first row.
+            // Labels left of the screen's centre, values right of it, the players' numbers above the first row.
             _sheet = Child(canvas, "Sheet");
             _sheet.localPosition = new Vector3(-ValueX, Stats.All.Count * RowHeight / 2f, 0f);
             _sheetLabels = Rows(_sheet, Stats.All, -RowHeight);
