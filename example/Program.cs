@@ -85,7 +85,7 @@ namespace Example
             {
                 var at = graphic.transform.position;
                 var what = graphic is TextMeshProUGUI text ? "text " + text.text
-                    : "icon " + ((Image)graphic).sprite.rect.width + "x" + ((Image)graphic).sprite.rect.height;
+                    : graphic is Image image ? "icon " + image.sprite.rect.width + "x" + image.sprite.rect.height : "";
                 Console.WriteLine($"{at.x,5:0} {at.y,5:0}  {what}");
             }
         }
