@@ -128,7 +128,7 @@ namespace PririTec
         {
             GunAmmo a = Ammo(p);
             // Example: (2 + 0.5) * 0.8 = 2 s, the same as BaseReload.
-            return a == null ? 2f : (a.reloadTime + a.reloadTimeAdd) * a.reloadTimeMultiplier;
+            return a == null ? BaseReload : (a.reloadTime + a.reloadTimeAdd) * a.reloadTimeMultiplier;
         }
 
         //DPS over one full magazine, reload included: the honest steady state number, and it
