@@ -320,7 +320,6 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
 
@@ -378,9 +377,7 @@ namespace UnityEngine
 
     public enum FilterMode
     {
-        Point,
         Bilinear,
-        Trilinear,
     }
 
     public sealed class Texture2D : Object
@@ -410,13 +407,11 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
+        // Nothing here draws, so only the rect is kept.
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
+            new Sprite { rect = rect };
     }
 }
 
@@ -449,14 +444,12 @@ namespace TMPro
     {
         Normal = 0,
         Bold = 1,
-        Italic = 2,
     }
 
     public enum TextAlignmentOptions
     {
         Left,
         Center,
-        Right,
     }
 
     public struct VertexGradient
